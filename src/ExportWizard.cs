@@ -543,6 +543,7 @@ namespace BrideRio
             this.listViewUserList.TabIndex = 20;
             this.listViewUserList.UseCompatibleStateImageBehavior = false;
             this.listViewUserList.View = System.Windows.Forms.View.Details;
+            this.listViewUserList.SelectedIndexChanged += new EventHandler(this.ListViewUserList_SelectedIndexChanged);
             // 
             // columnHeaderName
             // 
