@@ -17,7 +17,7 @@ namespace BrideRio.Tests
                 Assert.Contains("Migration Export", wizard.Ui(() => wizard.Get<AeroWizard.WizardControl>("wizardExportControl").Title));
                 Assert.Contains("migration", wizard.Text("richTextBoxWelcome"));
                 wizard.Next();
-                wizard.WaitFor(() => wizard.Control<Control>("wizardPageConnectDatabase").Visible, "the connection page");
+                wizard.WaitForPage("wizardPageConnectDatabase");
                 wizard.Click("cancelButton");
                 wizard.WaitFor(() => !wizard.Form.Visible, "the window to close");
             }

@@ -90,6 +90,11 @@ namespace BrideRio.Tests
             WaitFor(() => Control<Control>(name).Text.Contains(text), text);
         }
 
+        public void WaitForPage(string page)
+        {
+            WaitFor(() => Control<Control>(page).Visible, page);
+        }
+
         public void WaitForNext()
         {
             WaitFor(() => Control<Button>("nextButton").Enabled, "Next");
