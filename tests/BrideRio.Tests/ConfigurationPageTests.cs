@@ -16,14 +16,14 @@ namespace BrideRio.Tests
             {
                 wizard.CopyDatabase();
                 wizard.Next();
-                wizard.WaitForText("textBoxCheckConfig", "Configuration:\t\tFailed");
+                wizard.WaitForConfigurationChecks("Failed");
                 Assert.Equal(new[] { "3", "4", "1" }, wizard.Ui(() => new[] { "textBoxConfRooms", "textBoxFaxServerChannels", "textBox_NumberGroupVoiceTrascription" }.Select(name => wizard.Control<TextBox>(name).Text).ToArray()));
                 Assert.False(wizard.Ui(() => wizard.Control<Button>("nextButton").Enabled));
                 Assert.Equal("0", WizardSession.Column(wizard.Copy, "SELECT COUNT(*) FROM Licenses")[0]);
                 Assert.Equal(new[] { "90", "500" }, WizardSession.Column(wizard.Copy, "SELECT Value FROM Configuration WHERE Name IN ('CdrRetentionDays', 'MailboxQuotaMB') ORDER BY Name"));
                 wizard.Ui(() => wizard.Control<ComboBox>("comboBoxCdrMode").SelectedIndex = index);
+                wizard.WaitForConfigurationChecks("OK");
                 wizard.WaitForNext();
-                Assert.Contains("Configuration:\t\tOK", wizard.Text("textBoxCheckConfig"));
                 Assert.Equal(mode, WizardSession.Column(wizard.Copy, "SELECT Value FROM Configuration WHERE Name = 'CallDetailRecords'")[0]);
                 Assert.Equal(index, wizard.Ui(() => wizard.Control<ComboBox>("comboBoxCdrMode").SelectedIndex));
             }

@@ -61,7 +61,7 @@ namespace BrideRio.Tests
                 using (WizardSession wizard = new WizardSession())
                 {
                     wizard.Next();
-                    wizard.WaitForText("textBoxLogConnection", "Language:");
+                    wizard.WaitForStart();
                     wizard.Click("buttonCopyStart");
                     wizard.WaitForText("textBoxLogConnection", "Size of migration is not supported.");
                     Assert.False(wizard.Ui(() => wizard.Control<Button>("nextButton").Enabled));

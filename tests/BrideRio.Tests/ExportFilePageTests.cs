@@ -32,6 +32,8 @@ namespace BrideRio.Tests
                 string copy = new NpgsqlConnectionStringBuilder(wizard.Copy).Database;
                 wizard.Click("buttonSaveExport");
                 wizard.WaitForText("textBoxMigrationFile", "Export written to " + path);
+                // Back is disabled once the copy is dropped.
+                wizard.WaitFor(() => wizard.Control<System.Windows.Forms.Button>("nextButton").Enabled && !wizard.Control<System.Windows.Forms.Button>("backButton").Enabled, "the copy to be dropped");
                 Assert.Contains("Default Feature Bundle:\t'VelvodexOn Basic'\tAmount: 2", wizard.Text("textBoxMigrationFile"));
                 Assert.Contains("Feature Bundle:\t\t'VelvodexOn Premium'\t Amount: 0", wizard.Text("textBoxMigrationFile"));
                 Assert.DoesNotContain(copy, WizardSession.Column(WizardSession.Production, "SELECT datname FROM pg_database"));

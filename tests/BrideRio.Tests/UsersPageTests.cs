@@ -19,11 +19,12 @@ namespace BrideRio.Tests
                 wizard.WaitFor(() => wizard.Control<ListView>("listViewUserList").Items.Count == 4, "the user list");
                 Filter(wizard, "bE");
                 wizard.WaitFor(() => Rows(wizard) == "Bernd Kurz:VelvodexOn Basic|Berta Lang:Reception", "the filtered list");
+                Select(wizard, 0);
+                wizard.WaitFor(() => wizard.Control<ComboBox>("comboBoxFeatureProfileForView").SelectedIndex == 1, "the combo to show the row's profile");
                 Select(wizard, 0, 1);
                 wizard.Ui(() => wizard.Control<ComboBox>("comboBoxFeatureProfileForView").SelectedIndex = 3);
                 wizard.WaitFor(() => Rows(wizard) == "Bernd Kurz:VelvodexOn Premium|Berta Lang:VelvodexOn Premium", "both rows on Premium");
                 Select(wizard, 0);
-                wizard.WaitFor(() => wizard.Control<ComboBox>("comboBoxFeatureProfileForView").SelectedIndex == 3, "the combo to show the row's profile");
                 wizard.Ui(() => wizard.Control<ComboBox>("comboBoxFeatureProfileForView").SelectedIndex = 0);
                 wizard.WaitFor(() => Rows(wizard) == "Bernd Kurz:Deactivated|Berta Lang:VelvodexOn Premium", "None to give Deactivated");
                 Filter(wizard, "");

@@ -112,9 +112,22 @@ namespace BrideRio.Tests
         public void CopyDatabase()
         {
             Next();
-            WaitForText("textBoxLogConnection", "Language:");
+            WaitForStart();
             Click("buttonCopyStart");
             WaitForNext();
+        }
+
+        public void WaitForStart()
+        {
+            WaitFor(() => Control<Button>("buttonCopyStart").Enabled, "Start");
+        }
+
+        /// <summary>
+        /// The configuration page's checks have logged and finished, so its combos act again.
+        /// </summary>
+        public void WaitForConfigurationChecks(string result)
+        {
+            WaitFor(() => Control<TextBox>("textBoxCheckConfig").Text.Contains("Configuration:\t\t" + result) && !Get<bool>("_disableUpdate"), "the configuration checks");
         }
 
         /// <summary>
@@ -124,7 +137,7 @@ namespace BrideRio.Tests
         {
             CopyDatabase();
             Next();
-            WaitForText("textBoxCheckConfig", "Failed");
+            WaitForConfigurationChecks("Failed");
             Ui(() => Control<ComboBox>("comboBoxCdrMode").SelectedIndex = 1);
             WaitForNext();
         }
