@@ -853,7 +853,6 @@ namespace BrideRio
                 checkBoxconnection.SetBoxChecked(_export.CheckDatabaseConnection(out var needUserInput, out var message, out var databaseVersion, out var productVersion));
                 textBoxLogConnection.AddLog("Database connection:\t" + message);
                 buttonEnterCredentials.SetEnabled(needUserInput);
-                buttonEnterCredentials.SetEnabled(true);
                 // Schema versions below 1000000 are rejected before the product version is
                 // considered.
                 checkBoxVersion.SetBoxChecked(databaseVersion >= 1000000);
