@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Linq;
 using System.Reflection;
 using Databases.DataAdapter;
 using Databases.Model;
@@ -113,7 +112,7 @@ namespace Databases
         /// </summary>
         public ServerType? GetProductionServerType(Action<string> log)
         {
-            string value = TenantDataAdapter.Query(GetConnectionString(RegistryDataAdapter.GetDatabaseName()), "SELECT Value FROM Configuration WHERE Name = @name", r => r.GetString(0), new NpgsqlParameter("name", "ServerType")).FirstOrDefault();
+            string value = new TenantDataAdapter(GetConnectionString(RegistryDataAdapter.GetDatabaseName())).GetConfiguration("ServerType");
             ServerType? type = value == null ? (ServerType?)null : (ServerType)int.Parse(value);
             log("Server type:\t\t\t" + (type?.ToString() ?? "not set"));
             return type;

@@ -273,7 +273,7 @@ END $$");
             return Query(_connectionString, "SELECT FeatureId, Name FROM TenantFeatures WHERE Name = @name", r => new TenantFeatureInfo { FeatureId = r.GetGuid(0), Name = r.GetString(1), Amount = amount }, new NpgsqlParameter("name", name)).Single();
         }
 
-        private string GetConfiguration(string name)
+        internal string GetConfiguration(string name)
         {
             return Query(_connectionString, "SELECT Value FROM Configuration WHERE Name = @name", r => r.GetString(0), new NpgsqlParameter("name", name)).SingleOrDefault();
         }
