@@ -807,14 +807,14 @@ namespace BrideRio
         private async void buttonEnterCredentials_Click(object sender, EventArgs e)
         {
             textBoxLogConnection.Clear();
-            SqlCredentials _SqlCredentials = new SqlCredentials(_export.GetDatabaseInstance(out var instance));
-            if (_SqlCredentials.ShowDialog(this) != DialogResult.OK)
+            SqlCredentials sqlCredentials = new SqlCredentials(_export.GetDatabaseInstance(out var instance));
+            if (sqlCredentials.ShowDialog(this) != DialogResult.OK)
             {
                 return;
             }
             // With the new credentials accepted, the connection checks run again off the UI
             // thread.
-            if (_export.SetCustomDatabaseCredentials(_SqlCredentials.UserName, _SqlCredentials.Password, out var err))
+            if (_export.SetCustomDatabaseCredentials(sqlCredentials.UserName, sqlCredentials.Password, out var err))
             {
                 textBoxLogConnection.AddLog("SQL Credentials:\t\t\tOK");
                 buttonEnterCredentials.SetEnabled(false);
@@ -1013,9 +1013,9 @@ namespace BrideRio
                 _migrationInfo.TenantFeatures = new List<TenantFeatureInfo>();
                 TenantDataAdapter ta = new TenantDataAdapter(_temporaryDatabaseConnection);
                 // Empty or non-numeric text counts as 0.
-                _migrationInfo.TenantFeatures.Add(int.TryParse(textBoxConfRooms.Text, out int value) ? ta.GetConferenceFeature(value) : ta.GetConferenceFeature(0));
-                _migrationInfo.TenantFeatures.Add(int.TryParse(textBoxFaxServerChannels.Text, out int value2) ? ta.GetFaxFeature(value2) : ta.GetFaxFeature(0));
-                _migrationInfo.TenantFeatures.Add(int.TryParse(textBox_NumberGroupVoiceTrascription.Text, out int value3) ? ta.GetGroupVoiceTranscription(value3) : ta.GetGroupVoiceTranscription(0));
+                _migrationInfo.TenantFeatures.Add(int.TryParse(textBoxConfRooms.Text, out int conferenceRooms) ? ta.GetConferenceFeature(conferenceRooms) : ta.GetConferenceFeature(0));
+                _migrationInfo.TenantFeatures.Add(int.TryParse(textBoxFaxServerChannels.Text, out int faxChannels) ? ta.GetFaxFeature(faxChannels) : ta.GetFaxFeature(0));
+                _migrationInfo.TenantFeatures.Add(int.TryParse(textBox_NumberGroupVoiceTrascription.Text, out int transcriptionGroups) ? ta.GetGroupVoiceTranscription(transcriptionGroups) : ta.GetGroupVoiceTranscription(0));
                 new MigrationFile(_migrationInfo, bacpacTemporaryFileName).Create(textBoxExportFileName.Text);
                 // DefaultFeatureProfile is set when the user page commits, so that page must have
                 // been passed.
@@ -1092,15 +1092,15 @@ namespace BrideRio
 
         private void ListViewUserList_SelectedIndexChanged(object sender, EventArgs e)
         {
-            List<ListViewItem> list = listViewUserList.SelectedItems.Cast<ListViewItem>().ToList();
-            if (list.Count != 0)
+            List<ListViewItem> selectedItems = listViewUserList.SelectedItems.Cast<ListViewItem>().ToList();
+            if (selectedItems.Count != 0)
             {
-                List<ListViewItem.ListViewSubItem> list2 = list.Select((ListViewItem x) => x.SubItems[1]).ToList();
+                List<ListViewItem.ListViewSubItem> profileCells = selectedItems.Select((ListViewItem x) => x.SubItems[1]).ToList();
                 // The combo shows a profile only when all selected rows share one. A mixed
                 // selection leaves the combo as it is.
-                if (list2.Select((ListViewItem.ListViewSubItem x) => x.Text).Distinct().Count() == 1 && list2.Any())
+                if (profileCells.Select((ListViewItem.ListViewSubItem x) => x.Text).Distinct().Count() == 1 && profileCells.Any())
                 {
-                    comboBoxFeatureProfileForView.Text = list2.FirstOrDefault()?.Text;
+                    comboBoxFeatureProfileForView.Text = profileCells.FirstOrDefault()?.Text;
                 }
             }
         }
@@ -1130,17 +1130,17 @@ namespace BrideRio
                 }
                 // The filter is a case-insensitive prefix match on the name, and an empty filter
                 // shows every user. Rows are sorted by name.
-                foreach (UserInfo item2 in from x in _userList.Where((UserInfo x) => string.IsNullOrEmpty(filter) || x.Name.StartsWith(filter, StringComparison.OrdinalIgnoreCase)).ToList()
-                                           orderby x.Name
-                                           select x)
+                foreach (UserInfo user in from x in _userList.Where((UserInfo x) => string.IsNullOrEmpty(filter) || x.Name.StartsWith(filter, StringComparison.OrdinalIgnoreCase)).ToList()
+                                          orderby x.Name
+                                          select x)
                 {
-                    ListViewItem item = new ListViewItem(item2.Name)
+                    ListViewItem item = new ListViewItem(user.Name)
                     {
-                        Tag = item2
+                        Tag = user
                     };
                     // Every user needs a SelectedFeatureProfileInfo here. It is assigned on the
                     // configuration page commit.
-                    item.SubItems.Add(item2.SelectedFeatureProfileInfo.Name);
+                    item.SubItems.Add(user.SelectedFeatureProfileInfo.Name);
                     listViewUserList.Items.Add(item);
                 }
             }
@@ -1164,8 +1164,8 @@ namespace BrideRio
                 Invoke(new MethodInvoker(UpdateUserList));
                 return;
             }
-            List<ListViewItem> list = listViewUserList.SelectedItems.Cast<ListViewItem>().ToList();
-            if (list.Count == 0)
+            List<ListViewItem> selectedItems = listViewUserList.SelectedItems.Cast<ListViewItem>().ToList();
+            if (selectedItems.Count == 0)
             {
                 return;
             }
@@ -1179,7 +1179,7 @@ namespace BrideRio
             }
             if (featureProfileInfo != null)
             {
-                foreach (ListViewItem item in list)
+                foreach (ListViewItem item in selectedItems)
                 {
                     // Only users whose profile id differs are changed. Both the model and the
                     // visible cell are updated so the list matches what SaveUserList writes.
