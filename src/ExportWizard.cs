@@ -697,7 +697,7 @@ namespace BrideRio
                 comboBoxDefaultFeatureProfile.SelectedIndex = 1;
             }
             // The checks run off the UI thread. The await resumes on the UI thread.
-            await Task.Run(new Action(DoCheckConfiguration)).ConfigureAwait(continueOnCapturedContext: true);
+            await Task.Run(DoCheckConfiguration).ConfigureAwait(continueOnCapturedContext: true);
         }
 
         private void wizardPageCheckConfiguration_Commit(object sender, AeroWizard.WizardPageConfirmEventArgs e)
@@ -723,8 +723,7 @@ namespace BrideRio
             textBoxConfRooms.SetTextBoxText(tda.GetNumberConferenceRooms().ToString());
             textBoxFaxServerChannels.SetTextBoxText(tda.GetNumberFaxChannels().ToString());
             textBox_NumberGroupVoiceTrascription.SetTextBoxText(tda.GetGroupsWithVoiceTranscription().ToString());
-            bool cdrCallsDisabled;
-            checkBoxCdrConfig.SetBoxChecked(tda.IsCdrConfgurationInternalOrDisabled(out cdrCallsDisabled));
+            checkBoxCdrConfig.SetBoxChecked(tda.IsCdrConfgurationInternalOrDisabled(out bool cdrCallsDisabled));
             if (checkBoxCdrConfig.Checked)
             {
                 // Combo indices follow the item order: 0 External, 1 Internal, 2 Disabled.
@@ -801,7 +800,7 @@ namespace BrideRio
             // Both directions are blocked until CopyDatabase enables Next.
             wizardPageConnectDatabase.AllowNext = false;
             wizardPageConnectDatabase.AllowBack = false;
-            await Task.Run(new Action(DoWorkOnConnectionPage)).ConfigureAwait(continueOnCapturedContext: true);
+            await Task.Run(DoWorkOnConnectionPage).ConfigureAwait(continueOnCapturedContext: true);
         }
 
         private async void buttonEnterCredentials_Click(object sender, EventArgs e)
@@ -818,7 +817,7 @@ namespace BrideRio
             {
                 textBoxLogConnection.AddLog("SQL Credentials:\t\t\tOK");
                 buttonEnterCredentials.SetEnabled(false);
-                await Task.Run(new Action(DoWorkOnConnectionPage)).ConfigureAwait(continueOnCapturedContext: true);
+                await Task.Run(DoWorkOnConnectionPage).ConfigureAwait(continueOnCapturedContext: true);
             }
             else
             {
@@ -836,7 +835,7 @@ namespace BrideRio
                 buttonEnterCredentials.Enabled = false;
                 progressBarCopyDatabase.Style = ProgressBarStyle.Marquee;
                 progressBarCopyDatabase.Visible = true;
-                await Task.Run(new Action(CopyDatabase)).ConfigureAwait(continueOnCapturedContext: true);
+                await Task.Run(CopyDatabase).ConfigureAwait(continueOnCapturedContext: true);
             }
             finally
             {
@@ -994,8 +993,7 @@ namespace BrideRio
                 buttonSelectFile.SetEnabled(false);
                 wizardPageExportFile.SetPageNavigation(false, false);
                 // This fixed folder is deleted and recreated, so it holds only this run's export.
-                string exportPath = Path.GetTempPath();
-                exportPath = Path.Combine(exportPath, "MigrationVelvodexON");
+                string exportPath = Path.Combine(Path.GetTempPath(), "MigrationVelvodexON");
                 DirectoryInfo di = new DirectoryInfo(exportPath);
                 if (di.Exists)
                 {
@@ -1054,7 +1052,7 @@ namespace BrideRio
 
         private async void buttonSaveExport_Click(object sender, EventArgs e)
         {
-            await Task.Run(new Action(DoExport)).ConfigureAwait(continueOnCapturedContext: true);
+            await Task.Run(DoExport).ConfigureAwait(continueOnCapturedContext: true);
         }
 
         private async void wizardPageUserList_Initialize(object sender, AeroWizard.WizardPageInitEventArgs e)
@@ -1076,7 +1074,7 @@ namespace BrideRio
         private void SelectFirstUser()
         {
             // The first row is selected only when nothing is selected yet and the list has rows.
-            if (listViewUserList.SelectedItems.Cast<ListViewItem>().ToList().Count == 0 && listViewUserList.Items.Count > 0)
+            if (listViewUserList.SelectedItems.Count == 0 && listViewUserList.Items.Count > 0)
             {
                 listViewUserList.Items[0].Selected = true;
             }
@@ -1152,7 +1150,7 @@ namespace BrideRio
 
         private async void comboBoxFeatureProfileForView_SelectedIndexChanged(object sender, EventArgs e)
         {
-            await Task.Run(new Action(UpdateUserList)).ConfigureAwait(continueOnCapturedContext: true);
+            await Task.Run(UpdateUserList).ConfigureAwait(continueOnCapturedContext: true);
         }
 
         private void UpdateUserList()
@@ -1205,8 +1203,7 @@ namespace BrideRio
                     // Users are counted per profile by GUID, and users whose profile has no GUID
                     // count toward none. For example, three users on one profile give it an Amount
                     // of 3, and an unused profile gets 0.
-                    int? amount = _userList.Count((UserInfo x) => x.SelectedFeatureProfileInfo.FeatureProfileGuidId.HasValue && x.SelectedFeatureProfileInfo.FeatureProfileGuidId == profile.FeatureProfileGuidId);
-                    profile.Amount = amount;
+                    profile.Amount = _userList.Count((UserInfo x) => x.SelectedFeatureProfileInfo.FeatureProfileGuidId.HasValue && x.SelectedFeatureProfileInfo.FeatureProfileGuidId == profile.FeatureProfileGuidId);
                 });
                 // A "Deactivated" default is never reported as the default bundle. In that case
                 // the first profile in _profiles with another name takes that role. Otherwise the
